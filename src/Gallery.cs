@@ -136,7 +136,7 @@ namespace Gallery
          // preference is ignored and the control keeps its default. These values are set before
          // the ValueChanged handlers below are attached, so loading them does not trigger a
          // rebuild.
-         try { this.iThumbSize = FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.ThumbSize", 150);  this.oView.oThumbSize.Value = (decimal) this.iThumbSize; } catch (Exception) { }
+         try { this.oView.oThumbSize.Value = (decimal)FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.ThumbSize", 150); this.iThumbSize = (int)this.oView.oThumbSize.Value; } catch (Exception) { }
          try { this.oView.oMinSize.Value = (decimal)FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.MinSizeK", 10); } catch (Exception) { }
 
          FiddlerApplication.CalculateReport += new CalculateReportHandler(this.CalculateGallery);
