@@ -53,12 +53,17 @@ namespace Tests
       /// </summary>
       protected string Image(string sName, int iWidth, int iHeight, Color oColor, string sComment = null)
       {
+         return this.Response(sName, "HTTP/1.1 200 OK\r\nContent-Type: image/bmp", this.Bmp(iWidth, iHeight, oColor), sComment);
+      }
+
+      protected byte[] Bmp(int iWidth, int iHeight, Color oColor)
+      {
          using (Bitmap oBmp = new Bitmap(iWidth, iHeight))
          using (MemoryStream ms = new MemoryStream())
          {
             using (Graphics g = Graphics.FromImage(oBmp)) g.Clear(oColor);
             oBmp.Save(ms, ImageFormat.Bmp);
-            return this.Response(sName, "HTTP/1.1 200 OK\r\nContent-Type: image/bmp", ms.ToArray(), sComment);
+            return ms.ToArray();
          }
       }
 
