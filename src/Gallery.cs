@@ -333,6 +333,9 @@ namespace Gallery
                iPerThread = arrGalleryItems.Count;
             }
 
+            // Workers count this copy down, so the start loop's bound, iThreadCount, stays fixed.
+            int iThreadsLeft = iThreadCount;
+
             #region On Background Threads, generate the PictureBox objects and associated Images.
             List<PictureBox> oNewPics = new List<PictureBox>(arrGalleryItems.Count);
 
@@ -398,8 +401,8 @@ namespace Gallery
                            catch (Exception)
                            {
                               // Bodies that fail to decode get a 32x32 red square, created at most
-                              // once per worker and shared by every failed thumbnail on that
-                              // worker.
+                              // once per worker; each failed thumbnail gets its own copy, because
+                              // removing a thumbnail disposes its image.
                               if (oMissing == null)
                               {
                                  oMissing = new Bitmap(32, 32);
@@ -408,9 +411,10 @@ namespace Gallery
                                  g.Dispose();
                               }
 
-                              oNew.Image = oMissing;
+                              oNew.Image = (Image)oMissing.Clone();
                            }
                         }
+                        if (oMissing != null) oMissing.Dispose();
                         // Several workers can append to oNewPics at once, so the merge is
                         // serialized with a lock.
                         lock (oNewPics)
@@ -425,7 +429,7 @@ namespace Gallery
                         // The finally block counts the worker down whether or not it threw. Only
                         // the decrement that reaches zero sets the event, so WaitOne returns once
                         // every started worker has finished.
-                        bool bLastOut = 0 == Interlocked.Decrement(ref iThreadCount);
+                        bool bLastOut = 0 == Interlocked.Decrement(ref iThreadsLeft);
                         if (bLastOut)
                         {
                            oWaitForAll.Set();
@@ -830,6 +834,7 @@ namespace Gallery
                if (oPic.BackgroundImage == this.pbCurrent.Image) { oPic.BackgroundImage.Dispose(); oPic.BackgroundImage = null; }
                pbCurrent.Image.Dispose();
                pbCurrent.Image = null;
+               oPic.Image = null;
             }
 
             MemoryStream msTemp = new MemoryStream(oS.responseBodyBytes);
@@ -905,6 +910,7 @@ namespace Gallery
          {
             gG.DrawImage(bmp, 0, 0);
          }
+         bmp.Dispose();
 
          oPic.Refresh();
       }

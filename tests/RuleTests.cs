@@ -94,9 +94,8 @@ namespace Tests
 
       /// <summary>
       /// Mono's Bitmap accepts any body without complaint, so the body is dropped after the
-      /// thumbnail is built, as a host may release it, to make the decode fail. The failed undo
-      /// leaves the disposed image in place, so its repaints are caught here rather than by
-      /// Mono's error dialog.
+      /// thumbnail is built, as a host may release it, to make the decode fail. A repaint of the
+      /// disposed image would throw, so errors are caught here rather than by Mono's error dialog.
       /// </summary>
       [Fact]
       public void UndoThatCannotDecodeReportsToHost()
@@ -105,15 +104,17 @@ namespace Tests
          PictureBox oA = this.Thumbs()[0];
          (oA.Tag as Session).responseBodyBytes = null;
          string sTitle = null;
-         ThreadExceptionEventHandler oIgnore = delegate { };
-         Application.ThreadException += oIgnore;
+         System.Exception oPaintError = null;
+         ThreadExceptionEventHandler oCatch = (s, e) => oPaintError = e.Exception;
+         Application.ThreadException += oCatch;
          try
          {
             this.Modal(() => this.Raise(oA, "OnDoubleClick", System.EventArgs.Empty), f =>
                this.Modal(() => this.Key(f, Keys.U), m => sTitle = m.Text));
          }
-         finally { Application.ThreadException -= oIgnore; }
+         finally { Application.ThreadException -= oCatch; }
          Assert.Equal("Failed to undo image effect", sTitle);
+         Assert.Null(oPaintError);
       }
    }
 }
