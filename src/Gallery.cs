@@ -246,7 +246,7 @@ namespace Gallery
 
             // This is a byte threshold on the response body: a setting of 10 gives 10000 bytes,
             // and a setting of 0 still requires at least 40 bytes.
-            int iMinSizePx = Math.Max(40, ((int)this.oView.oMinSize.Value) * 1000);
+            int iMinSizeBytes = Math.Max(40, ((int)this.oView.oMinSize.Value) * 1000);
 
 
             List<Session> arrGalleryItems = new List<Session>(this._arrSessions);
@@ -260,7 +260,7 @@ namespace Gallery
                // of the image. Responses without an image Content-Type or below the size threshold
                // are dropped too.
                if (oS.oResponse == null || oS.oResponse.headers == null || oS.responseBodyBytes == null ||
-                   iMinSizePx > oS.responseBodyBytes.Length || 
+                   iMinSizeBytes > oS.responseBodyBytes.Length || 
                    206 == oS.responseCode ||
                    !oS.oResponse.headers.ExistsAndContains("Content-Type", "image/") ||
                    oS.oResponse.headers.Exists("Content-Encoding") ||
