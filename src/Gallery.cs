@@ -136,8 +136,8 @@ namespace Gallery
          // preference is ignored and the control keeps its default. These values are set before
          // the ValueChanged handlers below are attached, so loading them does not trigger a
          // rebuild.
-         try { this.oView.oThumbSize.Value = (decimal)FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.ThumbSize", 150); this.iThumbSize = (int)this.oView.oThumbSize.Value; } catch (Exception) { }
-         try { this.oView.oMinSize.Value = (decimal)FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.MinSizeK", 10); } catch (Exception) { }
+         try { this.oView.oThumbSize.Value = FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.ThumbSize", 150); this.iThumbSize = (int)this.oView.oThumbSize.Value; } catch (Exception) { }
+         try { this.oView.oMinSize.Value = FiddlerApplication.Prefs.GetInt32Pref("fiddler.gallery.MinSizeK", 10); } catch (Exception) { }
 
          FiddlerApplication.CalculateReport += new CalculateReportHandler(this.CalculateGallery);
          this.oView.oMinSize.ValueChanged += new EventHandler(oMinSize_ValueChanged);
@@ -880,7 +880,7 @@ namespace Gallery
          Image img = oPic.Image;
          // The clone keeps the original colours while the image itself is turned gray; afterwards
          // the clone, with its non-red pixels made transparent, is drawn back over the gray image.
-         Bitmap bmp = (Bitmap)(img as Bitmap).Clone();
+         Bitmap bmp = (Bitmap)img.Clone();
          // Loop over the image.
          for (int x = 0; x < oPic.Image.Width; x++)
          {
@@ -891,7 +891,7 @@ namespace Gallery
                // A pixel counts as red if R > 2*(G+B) or R > G+B+75. Example: (200,40,30) is kept
                // because 200 > 140, while (150,60,40) fails both tests (200 and 175) and is
                // cleared.
-               if ((((float)pixel.R) > (((float)(pixel.G + pixel.B)) * 2.0)) || ((((float)pixel.R) > (((float)(pixel.G + pixel.B)) + 75.0))))
+               if (pixel.R > (pixel.G + pixel.B) * 2.0 || pixel.R > pixel.G + pixel.B + 75.0)
                {
                   // Set the new pixel value.
                   bmp.SetPixel(x, y, pixel);
